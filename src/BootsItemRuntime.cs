@@ -575,8 +575,7 @@ namespace WaterWalkingBoots
                     fontStyle = FontStyle.Bold
                 };
                 toggleStyle.normal.textColor = BootsActive ? new Color(0.35f, 1f, 0.55f) : Color.white;
-                // The label always reads "E", whatever ToggleKey is set to.
-                string action = BootsActive ? "E: Deactivate Boots" : "E: Activate Boots";
+                string action = Plugin.ToggleKey.Value + (BootsActive ? ": Deactivate Boots" : ": Activate Boots");
                 string value = BootsActive ? "ON" : "OFF";
                 float panelWidth = 330f;
                 GUI.Box(new Rect((Screen.width - panelWidth) * 0.5f, Screen.height - 195f, panelWidth, 34f), action + "   [" + value + "]", toggleStyle);
@@ -1099,6 +1098,12 @@ namespace WaterWalkingBoots
                 // Clearing the mesh stops the slot's 3D preview from drawing over the flat icon.
                 if (filter != null)
                     filter.sharedMesh = null;
+
+                GameObject indicatorObject = new GameObject("WWBootsSlotIndicator");
+                indicatorObject.transform.SetParent(__instance.transform, false);
+                WaterBootsSlotIndicator indicator = indicatorObject.AddComponent<WaterBootsSlotIndicator>();
+                indicator.Light = indicatorObject.AddComponent<RawImage>();
+                indicator.Refresh();
             }
             catch (Exception error)
             {
