@@ -804,6 +804,9 @@ namespace WaterWalkingBoots
             catch (Exception e)
             {
                 Plugin.Log.LogError($"Water Walking Boots item creation failed: {e}");
+                // A half-built template and its id are dropped, so no purchase spawns it.
+                _template = null;
+                BootsId = 0;
                 _forgeFailed = true;
             }
         }
