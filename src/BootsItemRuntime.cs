@@ -1068,10 +1068,10 @@ namespace WaterWalkingBoots
                     state.Capture(image);
                 }
 
-                foreach (WaterBootsSlotIcon oldConcept in __instance.GetComponentsInChildren<WaterBootsSlotIcon>(true))
+                foreach (WaterBootsSlotIcon oldIcon in __instance.GetComponentsInChildren<WaterBootsSlotIcon>(true))
                 {
-                    if (oldConcept != null)
-                        UnityEngine.Object.DestroyImmediate(oldConcept.gameObject);
+                    if (oldIcon != null)
+                        UnityEngine.Object.DestroyImmediate(oldIcon.gameObject);
                 }
 
                 foreach (WaterBootsSlotIndicator oldIndicator in __instance.GetComponentsInChildren<WaterBootsSlotIndicator>(true))
@@ -1216,4 +1216,5 @@ namespace WaterWalkingBoots
                 return false;
             }
         }
-    }}
+    }
+}

@@ -46,7 +46,7 @@ internal static class ImportedBootsModel
         byte[] binary = null;
         // Chunks are read until the total length the header declares. Unknown chunk types are read
         // and dropped.
-        while (stream.Position < (long)length)
+        while (stream.Position < length)
         {
             int chunkLength = reader.ReadInt32();
             uint chunkType = reader.ReadUInt32();
@@ -134,10 +134,10 @@ internal static class ImportedBootsModel
         int materialIndex = (int)primitive["material"]!;
         var materialInfo = (JObject)gltf["materials"][materialIndex]!;
         var pbr = (JObject)materialInfo["pbrMetallicRoughness"]!;
-        int texInfo = (int)((JObject)pbr["baseColorTexture"]!)["index"]!;
-        var texture = (JObject)gltf["textures"][texInfo]!;
-        int image = (int)texture["source"]!;
-        var imageInfo = (JObject)gltf["images"][image]!;
+        int textureIndex = (int)((JObject)pbr["baseColorTexture"]!)["index"]!;
+        var texture = (JObject)gltf["textures"][textureIndex]!;
+        int imageIndex = (int)texture["source"]!;
+        var imageInfo = (JObject)gltf["images"][imageIndex]!;
         int viewIndex = (int)imageInfo["bufferView"]!;
         var view = (JObject)gltf["bufferViews"][viewIndex]!;
         int offset = Value(view, "byteOffset"), size = Value(view, "byteLength");
