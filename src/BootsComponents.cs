@@ -252,7 +252,6 @@ namespace WaterWalkingBoots
                 }
             }
 
-            var item = GetComponent<Item>();
             for (var r = 0; r < _renderers.Length; r++)
             {
                 var renderer = _renderers[r];

@@ -36,7 +36,7 @@ public sealed class Plugin : BaseUnityPlugin
         // changes.
         DontDestroyOnLoad(holder);
         holder.AddComponent<BootsItemRuntime>();
-        Logger.LogInfo("Water Walking Boots 0.3.16 loaded. Purchase the boots " +
+        Logger.LogInfo("Water Walking Boots " + Version + " loaded. Purchase the boots " +
                        "from any money vendor with 9.");
     }
 }
